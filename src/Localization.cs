@@ -57,6 +57,7 @@ public class Localization : MonoBehaviour
             Locale locale = LocalizationSettings.AvailableLocales.Locales[i];
             newLocales.Add(new TMP_Dropdown.OptionData(locale.name));
         }
+        dropdownLanguage.options = newLocales;
 
         var LocaleString = LocalizationSettings.SelectedLocale?.Identifier.Code; //現在選択されている言語のロケール名を取得
         Debug.Log("言語コード：" + LocaleString);

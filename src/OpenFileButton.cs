@@ -23,10 +23,13 @@ public class OpenFileButton : MonoBehaviour
 
         // Lets a typed name for a file that does not exist yet through.
         file_dialog.CheckFileExists = false;
-        file_dialog.ShowDialog();
 
-        // If the dialog is cancelled, FileName is empty and the field is cleared.
-        input_field_path_.text = file_dialog.FileName;
+        // A cancelled dialog leaves the field as it was.
+        if (file_dialog.ShowDialog() == DialogResult.OK)
+        {
+            input_field_path_.text = file_dialog.FileName;
+        }
+        file_dialog.Dispose();
     }
 
 }

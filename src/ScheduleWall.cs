@@ -62,8 +62,8 @@ public class ScheduleWall : MonoBehaviour
     string strDay;
     int intTime;
     /// <summary>
-    /// Marker values. A real date is at least 101 and a weekday is a name, so 1 and "1" never match
-    /// today.
+    /// Marker values. A real date is at least 101 and a weekday marker is a name and a date, so 1
+    /// and "1" never match today.
     /// </summary>
     int intOldDate = 1;
     string strOldDay = "1";
@@ -301,7 +301,7 @@ public class ScheduleWall : MonoBehaviour
         // all checks stop until the date changes. A weekday entry does the same through strOldDay.
         // A time entry sets no marker, so it is reapplied on every tick during its minute.
         // Priority is date, then weekday, then time.
-        if (intOldDate != intDate && strOldDay !=strDay)
+        if (intOldDate != intDate && strOldDay != strDay + intDate)
         {
             if (DateJudgement(intDate))
             {
@@ -311,7 +311,7 @@ public class ScheduleWall : MonoBehaviour
             }
             else if (DayJudgement(strDay))
             {
-                strOldDay = strDay;
+                strOldDay = strDay + intDate;
                 SetWallPaper(targetPath);
                 Debug.Log("Weeklyの予定を実行されました。");
             }
@@ -515,8 +515,8 @@ public class ScheduleWall : MonoBehaviour
         if (toggleController.toggle1.isOn)
         {
             //Date用
-            //名前で対象を取得
-            DateData removeDate = dataAll.dateList.Find(data => data.Name == removeName);
+            //選択した行の位置で対象を取得
+            DateData removeDate = dataAll.dateList.ElementAtOrDefault(currentLineToggle.transform.GetSiblingIndex());
 
             //削除と一覧再表示
             if (removeDate != null)
@@ -529,8 +529,8 @@ public class ScheduleWall : MonoBehaviour
         else if (toggleController.toggle2.isOn)
         {
             //Weekly用
-            //名前で対象を取得
-            WeeklyData removeWeek = dataAll.weeklyList.Find(data => data.Name == removeName);
+            //選択した行の位置で対象を取得
+            WeeklyData removeWeek = dataAll.weeklyList.ElementAtOrDefault(currentLineToggle.transform.GetSiblingIndex());
 
             //削除と一覧再表示
             if (removeWeek != null)
@@ -543,8 +543,8 @@ public class ScheduleWall : MonoBehaviour
         else if (toggleController.toggle3.isOn)
         {
             //Daily用
-            //名前で対象を取得
-            DailyData removeDaily = dataAll.dailyList.Find(data => data.Name == removeName);
+            //選択した行の位置で対象を取得
+            DailyData removeDaily = dataAll.dailyList.ElementAtOrDefault(currentLineToggle.transform.GetSiblingIndex());
 
             //削除と一覧再表示
             if (removeDaily != null)

@@ -36,6 +36,7 @@ public class WindowsNotifyIcon : MonoBehaviour
         // The icon wraps the HICON from GetHicon, so the handle must stay valid while the tray
         // icon shows it.
         notifyIcon.Icon = Icon.FromHandle(bmp.GetHicon());
+        bmp.Dispose();
 
         notifyIcon.Visible = true;  // 表示
 

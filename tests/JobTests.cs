@@ -255,6 +255,33 @@ public class JobTests : IDisposable
         Assert.Equal(image, Wallpaper());
     }
 
+    // Runs the start with its clock moved by libfaketime (Debian's faketime), read from a file on each call.
+    [Fact]
+    public void WeekdayFiresAgainTheNextWeek()
+    {
+        var clock = Path.Combine(folder, "clock");
+        File.WriteAllText(clock, "+0");
+        var image = Image("weekday.png");
+        Write("", Entry("weekday", DateTime.Now.DayOfWeek.ToString(), image));
+        var start = new ProcessStartInfo("mono", "Player.exe") { UseShellExecute = false, RedirectStandardOutput = true };
+        start.EnvironmentVariables["LD_PRELOAD"] = "/usr/$LIB/faketime/libfaketime.so.1";
+        start.EnvironmentVariables["FAKETIME_TIMESTAMP_FILE"] = clock;
+        start.EnvironmentVariables["FAKETIME_NO_CACHE"] = "1";
+        var wallpapers = new System.Collections.Concurrent.BlockingCollection<string>();
+        using (var player = Process.Start(start))
+            try
+            {
+                player.OutputDataReceived += (_, line) => { if (line.Data?.StartsWith("wallpaper: ") == true) wallpapers.Add(line.Data); };
+                player.BeginOutputReadLine();
+                Assert.True(wallpapers.TryTake(out var today, 30000));
+                Assert.Equal("wallpaper: " + image, today);
+                File.WriteAllText(clock, "+7d");
+                Assert.True(wallpapers.TryTake(out var nextWeek, 10000));
+                Assert.Equal(today, nextWeek);
+            }
+            finally { player.Kill(); }
+    }
+
     [Fact]
     public void MissingImageLeavesTheWallpaper()
     {
@@ -267,10 +294,10 @@ public class JobTests : IDisposable
 
     // Answers the Open dialog under Xvfb, as a user at the keyboard would.
     static void Answer(string keys) => Process.Start("bash",
-        $"-c \"timeout 30 xdotool search --sync --onlyvisible --name Open; xdotool {keys}\"");
+        $"-c \"timeout 30 xdotool search --sync --onlyvisible --name Open; sleep 1; xdotool {keys}\"");
 
     [Fact]
-    public void BrowseFillsThePathOrClearsItOnCancel()
+    public void BrowseFillsThePathAndCancelKeepsIt()
     {
         Start();
         var browse = Script<OpenFileButton>();
@@ -281,7 +308,7 @@ public class JobTests : IDisposable
 
         Answer("key Escape");
         browse.OpenExistFile();
-        Assert.Equal("", scheduleWall.addPath.text);
+        Assert.Equal(image, scheduleWall.addPath.text);
     }
 
     [Fact]

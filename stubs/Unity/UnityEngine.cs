@@ -116,6 +116,7 @@ namespace UnityEngine
         }
 
         public Transform Find(string name) => children.FirstOrDefault(c => c.gameObject.name == name);
+        public int GetSiblingIndex() => parent.children.IndexOf(this);
 
         // A copy of the list, so children can be destroyed while it is enumerated.
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
