@@ -134,7 +134,7 @@ public class ScheduleWall : MonoBehaviour
     //アイコンをWindowsに乗っける用の手段一式
     public Texture2D icon;
     public WindowsNotifyIcon windowsNI;
-    private const int SW_HIDE0 = 0;
+    private const int SW_HIDE = 0;
 
     //Save用関数とLoad用関数
 
@@ -213,7 +213,7 @@ public class ScheduleWall : MonoBehaviour
             LoadData();
             Debug.Log("２回目以降のため起動とともに最小化を行いました。");
 
-            WindowsNotifyIcon.ShowWindow(windowsNI.mainWindowHandle, SW_HIDE0);
+            WindowsNotifyIcon.ShowWindow(windowsNI.mainWindowHandle, SW_HIDE);
 
         }
         
